@@ -10,8 +10,7 @@ public static class WindowChrome
     private const double TitleStripHeight = 46;
 
     /// <summary>Whenever the window opens or moves with its title strip outside every screen's
-    /// working area, moves it back into the working area of the nearest screen, else the
-    /// primary one.</summary>
+    /// working area, moves it back into the working area of the nearest screen.</summary>
     public static void KeepChromeReachable(Window window)
     {
         window.Opened += (_, _) => Reach(window);
@@ -25,7 +24,7 @@ public static class WindowChrome
         if (window.Screens.All.Any(s => s.WorkingArea.Contains(strip))) return;
 
         var centre = strip.Center;
-        var screen = window.Screens.All.MinBy(s => Distance(s.WorkingArea, centre)) ?? window.Screens.Primary;
+        var screen = window.Screens.All.MinBy(s => Distance(s.WorkingArea, centre));
         if (screen is null) return;
 
         var area = screen.WorkingArea;
